@@ -73,8 +73,8 @@ public class LauncherTests
         string registered = Path.Combine(directory, "registry/ClassesRoot/clsid/{d27cdb6e-ae6d-11cf-96b8-444553540000}/inprocserver32/values.xml");
         Assert.Contains(">" + Path.Combine(directory, "Flash.ocx") + "<", File.ReadAllText(registered));
         Assert.Equal(original, File.ReadAllText(Path.Combine(directory, "ini", "GameSetup.before-auto-hd.Ini")));
-        // The rewritten lines lose their CR under Mono; ScreenModeRecord was absent and stays so.
-        Assert.Equal("[ScreenMode]\r\nScrWidth=1600\nScrHeight=768\nFullScrType=1\n[Sound]\r\nVolume=80\r\n", File.ReadAllText(setup));
+        // The rewritten lines keep their CR; ScreenModeRecord was absent and stays so.
+        Assert.Equal("[ScreenMode]\r\nScrWidth=1600\r\nScrHeight=768\r\nFullScrType=1\r\n[Sound]\r\nVolume=80\r\n", File.ReadAllText(setup));
         Assert.True(Run("stat -c %A " + setup + " | grep -q ^..w"));
     }
 

@@ -113,10 +113,10 @@ internal static class RenlaVan
         string text = File.ReadAllText(path, Encoding.Default);
         // Multiline and case-insensitive, so every line starting with this key is replaced; a key
         // that is absent is not added.
-        text = Regex.Replace(text, @"(?im)^ScrWidth=.*$", "ScrWidth=" + width);
-        text = Regex.Replace(text, @"(?im)^ScrHeight=.*$", "ScrHeight=" + height);
-        text = Regex.Replace(text, @"(?im)^FullScrType=.*$", "FullScrType=1");
-        text = Regex.Replace(text, @"(?im)^ScreenModeRecord=.*$", "ScreenModeRecord=4");
+        text = Regex.Replace(text, @"(?im)^ScrWidth=[^\r\n]*", "ScrWidth=" + width);
+        text = Regex.Replace(text, @"(?im)^ScrHeight=[^\r\n]*", "ScrHeight=" + height);
+        text = Regex.Replace(text, @"(?im)^FullScrType=[^\r\n]*", "FullScrType=1");
+        text = Regex.Replace(text, @"(?im)^ScreenModeRecord=[^\r\n]*", "ScreenModeRecord=4");
         File.WriteAllText(path, text, Encoding.Default);
     }
 
