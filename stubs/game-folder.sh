@@ -8,7 +8,7 @@ mkdir -p "$1"
 dir=$(cd "$1" && pwd)
 if [ "$2" != start ]; then
   mkdir -p "$dir/ini" "$dir/SysWOW64" "$dir/registry"
-  cp "$root/001_part/bin/Debug/net48/RenlaVan.exe" "$root/stubs/TelnoMex.exe" "$root/stubs/Flash.ocx" "$dir"
+  cp "$root/RenlaVan/bin/Debug/net48/RenlaVan.exe" "$root/stubs/TelnoMex.exe" "$root/stubs/Flash.ocx" "$dir"
   cp "$root"/stubs/Conquer/bin/Debug/net10.0/Conquer* "$dir"
   cp "$root/stubs/ini/GameSetup.Ini" "$dir/ini"
   cp "$root/stubs/regsvr32/bin/Debug/net48/regsvr32.exe" "$dir/SysWOW64"

@@ -42,7 +42,7 @@ public class LauncherTests
     public void WebsiteLauncherShowsItsErrorBoxWhenNoProgramOpensTheAddress()
     {
         string emptyPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-        Process launcher = Start("mono", Path.Combine(Root, "002_part/bin/Debug/net48/SellebexWebsiteLauncher.exe"), emptyPath);
+        Process launcher = Start("mono", Path.Combine(Root, "SellebexWebsiteLauncher/bin/Debug/net48/SellebexWebsiteLauncher.exe"), emptyPath);
         try
         {
             Assert.True(ShowsErrorBox("Sample Co"));
